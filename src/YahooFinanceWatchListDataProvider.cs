@@ -60,22 +60,6 @@ namespace RenlaLix {
                     // value.
                     if ((values.Count > 0)) {
                         IEnumerator<string> enumerator;
-                        // Aliases are copied before ChangeInPercent is computed, so the
-                        // PercentChange alias is only filled when ChangeInPercent came from the
-                        // file itself. Moving this loop below the calculation would fill it from
-                        // the computed value too.
-                        enumerator = YahooFinanceWatchListDataProvider.ColumnSynonyms.Keys.GetEnumerator();
-                        try {
-                            while (enumerator.MoveNext()) {
-                                string syn;
-                                syn = enumerator.Current;
-                                if (values.ContainsKey(syn)) {
-                                    values[YahooFinanceWatchListDataProvider.ColumnSynonyms[syn]] = values[syn];
-                                }
-                            }
-                        } finally {
-                            enumerator.Dispose();
-                        }
                         if (values.ContainsKey("LastTradePriceOnly") && values.ContainsKey("Change") && (values["LastTradePriceOnly"] is double) && (values["Change"] is double)) {
                             double open;
                             // The previous price is recovered as last minus change. For example, a
@@ -87,6 +71,20 @@ namespace RenlaLix {
                             if ((open != 0)) {
                                 values["ChangeInPercent"] = (Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(values["Change"]) / open);
                             }
+                        }
+                        // Aliases are copied after ChangeInPercent is computed, so the
+                        // PercentChange alias is filled from the computed value.
+                        enumerator = YahooFinanceWatchListDataProvider.ColumnSynonyms.Keys.GetEnumerator();
+                        try {
+                            while (enumerator.MoveNext()) {
+                                string syn;
+                                syn = enumerator.Current;
+                                if (values.ContainsKey(syn)) {
+                                    values[YahooFinanceWatchListDataProvider.ColumnSynonyms[syn]] = values[syn];
+                                }
+                            }
+                        } finally {
+                            enumerator.Dispose();
                         }
                         if (values.ContainsKey("LastTradeDate") && values.ContainsKey("LastTradeTime")) {
                             if ((values["LastTradeDate"] is DateTime)) {
@@ -110,6 +108,8 @@ namespace RenlaLix {
                 } catch (InvalidOperationException ex) {
                     return -1;
                 } catch (NotSupportedException ex) {
+                    return -1;
+                } catch (XmlException ex) {
                     return -1;
                 }
             }

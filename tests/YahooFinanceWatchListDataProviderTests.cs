@@ -51,6 +51,7 @@ public class YahooFinanceWatchListDataProviderTests {
         Assert.Equal(106.5, values["High"]);
         Assert.Equal(99.25, values["Low"]);
         Assert.Equal(0.05, values["ChangeInPercent"]);
+        Assert.Equal(0.05, values["PercentChange"]);
         Assert.Equal(new DateTime(2026, 12, 11), values["LastTradeDate"]);
         Assert.Equal(new DateTime(2026, 12, 11, 16, 0, 0), values["LastTradeDateTime"]);
     }
@@ -65,6 +66,7 @@ public class YahooFinanceWatchListDataProviderTests {
         Assert.Equal(-1, provider.GetDataFromFile(Keys, values, ""));
         Assert.Equal(-1, provider.GetDataFromFile(Keys, values, missingFolder + ".xml"));
         Assert.Equal(-1, provider.GetDataFromFile(Keys, values, Path.Combine(missingFolder, "MSFT.xml")));
+        Assert.Equal(-1, Read("<Symbol>MSFT</Open>", values));
     }
 
     [Fact]
