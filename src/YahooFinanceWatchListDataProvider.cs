@@ -26,11 +26,9 @@ namespace RenlaLix {
             if ((keys == null) || (keys.Count == 0)) {
                 return null;
             } else {
-                string url;
                 // The first key is inserted into the query inside URL-encoded double quotes
                 // without escaping, so it must already be usable in a URL.
-                url = string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://query.yahooapis.com/v1/public/yql?q=select%20*%20from%20yahoo.finance.quoteslist%20where%20symbol%20in%20(%22{0}%22)&env=store%3A%2F%2Fdatatables.org%2Falltableswithkeys", keys[0]);
-                return url;
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://query.yahooapis.com/v1/public/yql?q=select%20*%20from%20yahoo.finance.quoteslist%20where%20symbol%20in%20(%22{0}%22)&env=store%3A%2F%2Fdatatables.org%2Falltableswithkeys", keys[0]);
             }
         }
         public int GetDataFromFile(IList<string> keys, IDictionary<string, object> values, string fileName) {
@@ -48,9 +46,7 @@ namespace RenlaLix {
                     // downloaded file are not fetched.
                     reader.XmlResolver = null;
                     try {
-                        XmlTextReader reader2;
-                        reader2 = reader;
-                        YahooFinanceWatchListDataProvider.GetValues(reader2, values);
+                        YahooFinanceWatchListDataProvider.GetValues(reader, values);
                     } finally {
                         if ((reader != null)) {
                             reader.Close();
