@@ -61,11 +61,11 @@ namespace RenlaLix {
                             // The previous price is recovered as last minus change. For example, a
                             // last price of 105 with a change of 5 gives 100, so ChangeInPercent
                             // is 5 / 100 = 0.05.
-                            open = (Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(values["LastTradePriceOnly"])) - Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(values["Change"])));
+                            open = (double)values["LastTradePriceOnly"] - (double)values["Change"];
                             // A zero base would divide to infinity or NaN, so ChangeInPercent is
                             // left unset in that case.
                             if ((open != 0)) {
-                                values["ChangeInPercent"] = (Microsoft.VisualBasic.CompilerServices.Conversions.ToDouble(values["Change"]) / open);
+                                values["ChangeInPercent"] = (double)values["Change"] / open;
                             }
                         }
                         // Aliases are copied after ChangeInPercent is computed, so the
@@ -87,9 +87,9 @@ namespace RenlaLix {
                                 if ((values["LastTradeTime"] is DateTime)) {
                                     // The date part comes from LastTradeDate and only the time of
                                     // day from LastTradeTime.
-                                    values["LastTradeDateTime"] = (Microsoft.VisualBasic.CompilerServices.Conversions.ToDate(values["LastTradeDate"]).Add(Microsoft.VisualBasic.CompilerServices.Conversions.ToDate(values["LastTradeTime"]).TimeOfDay));
+                                    values["LastTradeDateTime"] = ((DateTime)values["LastTradeDate"]).Add(((DateTime)values["LastTradeTime"]).TimeOfDay);
                                 } else if ((values["LastTradeTime"] is TimeSpan)) {
-                                    values["LastTradeDateTime"] = (Microsoft.VisualBasic.CompilerServices.Conversions.ToDate(values["LastTradeDate"]).Add((TimeSpan)values["LastTradeTime"]));
+                                    values["LastTradeDateTime"] = ((DateTime)values["LastTradeDate"]).Add((TimeSpan)values["LastTradeTime"]);
                                 }
                             }
                         }
