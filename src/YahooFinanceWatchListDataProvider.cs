@@ -57,15 +57,15 @@ namespace RenlaLix {
                     if ((values.Count > 0)) {
                         IEnumerator<string> enumerator;
                         if (values.ContainsKey("LastTradePriceOnly") && values.ContainsKey("Change") && (values["LastTradePriceOnly"] is double) && (values["Change"] is double)) {
-                            double open;
+                            double previousPrice;
                             // The previous price is recovered as last minus change. For example, a
                             // last price of 105 with a change of 5 gives 100, so ChangeInPercent
                             // is 5 / 100 = 0.05.
-                            open = (double)values["LastTradePriceOnly"] - (double)values["Change"];
+                            previousPrice = (double)values["LastTradePriceOnly"] - (double)values["Change"];
                             // A zero base would divide to infinity or NaN, so ChangeInPercent is
                             // left unset in that case.
-                            if ((open != 0)) {
-                                values["ChangeInPercent"] = (double)values["Change"] / open;
+                            if ((previousPrice != 0)) {
+                                values["ChangeInPercent"] = (double)values["Change"] / previousPrice;
                             }
                         }
                         // Aliases are copied after ChangeInPercent is computed, so the
