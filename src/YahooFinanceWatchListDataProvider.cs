@@ -134,13 +134,13 @@ namespace RenlaLix {
         }
         private static void AddValue(IDictionary<string, object> values, string name, string value) {
             object newValue;
-            string typeColumnFlag;
+            string columnType;
             newValue = null;
-            typeColumnFlag = null;
+            columnType = null;
             try {
-                if (YahooFinanceWatchListDataProvider.ColumnTypes.TryGetValue(name, out typeColumnFlag)) {
+                if (YahooFinanceWatchListDataProvider.ColumnTypes.TryGetValue(name, out columnType)) {
                     if ((value != null)) {
-                        switch (typeColumnFlag) {
+                        switch (columnType) {
                             case "String":
                                 newValue = value;
                                 break;
@@ -172,7 +172,7 @@ namespace RenlaLix {
                                 newValue = value;
                                 break;
                         }
-                    } else if (typeColumnFlag == "String") {
+                    } else if (columnType == "String") {
                         newValue = String.Empty;
                     } else {
                         newValue = null;
